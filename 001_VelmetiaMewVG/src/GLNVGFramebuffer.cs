@@ -4,7 +4,7 @@ namespace Velmetia.MewVG;
 /// Offscreen render target: a framebuffer whose color attachment is the texture of a
 /// drawing-library image, so both are released together.
 /// </summary>
-internal sealed class GLNVGFramebuffer : IDisposable
+public sealed class GLNVGFramebuffer : IDisposable
 {
     private readonly MewVGGL _ctx;
     private bool _disposed;
