@@ -677,7 +677,7 @@ internal static class QueryPage
         _ => null
     };
 
-    private static string SanitizeFileStem(string stem)
+    internal static string SanitizeFileStem(string stem)
     {
         // Each invalid file-name character becomes '_'. An empty or whitespace-only result becomes
         // "list".
