@@ -42,6 +42,8 @@ public abstract class UIElement : Decorator
 
 public class Window : Avalonia.Controls.Window
 {
+    public Window() => WindowStartupLocation = WindowStartupLocation.CenterOwner;
+
     protected override Type StyleKeyOverride => typeof(Avalonia.Controls.Window);
 }
 
