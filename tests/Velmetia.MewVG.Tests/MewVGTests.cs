@@ -37,7 +37,42 @@ public sealed class MewVGTests : IDisposable
     }
 
     [Fact]
-    public unsafe void B_Framebuffer_is_complete_restores_the_binding_and_Dispose_frees_it_and_its_image()
+    public unsafe void B_Image_flags_pick_filters_and_wrapping_and_DeleteImage_frees_the_texture()
+    {
+        var getTexParameter = (delegate* unmanaged<int, int, int*, void>)EglHost.eglGetProcAddress("glGetTexParameteriv");
+        var isTexture = (delegate* unmanaged<int, byte>)EglHost.eglGetProcAddress("glIsTexture");
+        int Param(int texture, TextureParameterName name)
+        {
+            int value;
+            GL.BindTexture(TextureTarget.Texture2D, texture);
+            getTexParameter((int)TextureTarget.Texture2D, (int)name, &value);
+            return value;
+        }
+        var vg = new MewVGGL();
+
+        int a = vg.CreateImageRGBA(2, 2, MewVGImageFlags.GenerateMipmaps | MewVGImageFlags.Nearest | MewVGImageFlags.RepeatX, new byte[16]);
+        int b = vg.CreateImageRGBA(2, 2, MewVGImageFlags.RepeatY, ReadOnlySpan<byte>.Empty);
+        int ta = vg.ImageHandle(a), tb = vg.ImageHandle(b);
+
+        Assert.True(a > 0 && b > 0 && a != b && ta != tb);
+        Assert.Equal((int)TextureMinFilter.NearestMipmapNearest, Param(ta, TextureParameterName.TextureMinFilter));
+        Assert.Equal((int)TextureMagFilter.Nearest, Param(ta, TextureParameterName.TextureMagFilter));
+        Assert.Equal((int)TextureWrapMode.Repeat, Param(ta, TextureParameterName.TextureWrapS));
+        Assert.Equal((int)TextureWrapMode.ClampToEdge, Param(ta, TextureParameterName.TextureWrapT));
+        Assert.Equal((int)TextureMinFilter.Linear, Param(tb, TextureParameterName.TextureMinFilter));
+        Assert.Equal((int)TextureWrapMode.ClampToEdge, Param(tb, TextureParameterName.TextureWrapS));
+        Assert.Equal((int)TextureWrapMode.Repeat, Param(tb, TextureParameterName.TextureWrapT));
+        GL.BindTexture(TextureTarget.Texture2D, 0);
+
+        vg.DeleteImage(a);
+        Assert.Equal(0, isTexture(ta));
+        Assert.Equal(0, vg.ImageHandle(a));
+        Assert.Equal(tb, vg.ImageHandle(b));
+        vg.DeleteImage(b);
+    }
+
+    [Fact]
+    public unsafe void C_Framebuffer_is_complete_restores_the_binding_and_Dispose_frees_it_and_its_image()
     {
         var isFramebuffer = (delegate* unmanaged<int, byte>)EglHost.eglGetProcAddress("glIsFramebuffer");
         var isTexture = (delegate* unmanaged<int, byte>)EglHost.eglGetProcAddress("glIsTexture");
