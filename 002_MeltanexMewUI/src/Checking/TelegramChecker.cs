@@ -5,6 +5,9 @@ namespace Meltanex.MewUI.Checking;
 /// </summary>
 internal static class TelegramChecker
 {
+    /// <summary>Fragment's status for a name that can be bought.</summary>
+    private static readonly string[] Listings = ["For sale", "On auction"];
+
     public static Task CheckManyAsync(IEnumerable<string> names, int workers, double delaySec, bool frag, int retries,
         ProbeControl control, Action<CheckResult> onResult, CancellationToken ct = default)
     {
@@ -28,11 +31,10 @@ internal static class TelegramChecker
             var (fs, fbody) = await Probe.GetAsync(fragment + Uri.EscapeDataString(name), ct).ConfigureAwait(false);
             if (fs != 200 && fs != 404)
                 return Probe.Error(name, $"Fragment HTTP {fs}", fs);
-            foreach (var listed in new[] { "For sale", "On auction" })
-            {
-                if (fs == 200 && fbody.Contains(listed, StringComparison.OrdinalIgnoreCase))
-                    return new CheckResult { Name = name, Status = "fragment", Http = fs, Why = listed.ToLowerInvariant() };
-            }
+            // 404: Fragment does not list the name.
+            var listed = fs == 200 ? Listings.FirstOrDefault(l => fbody.Contains(l, StringComparison.OrdinalIgnoreCase)) : null;
+            if (listed is not null)
+                return new CheckResult { Name = name, Status = "fragment", Http = fs, Why = listed.ToLowerInvariant() };
         }
 
         return new CheckResult { Name = name, Status = "free", Http = status };
