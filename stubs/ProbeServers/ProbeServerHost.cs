@@ -19,6 +19,9 @@ public sealed class ProbeServerHost : IAsyncDisposable
 
     private ProbeServerHost(WebApplication web, TcpListener whois, DnsServer dns) => (_web, _whois, _dns) = (web, whois, dns);
 
+    /// <summary>Cancelled when the web host shuts down, as it does on SIGTERM or Ctrl+C.</summary>
+    public CancellationToken Stopping => _web.Lifetime.ApplicationStopping;
+
     /// <summary>Registered names per service ("telegram", "fragment", …, "domain", "dns"), lower case, domains in ASCII.</summary>
     public static Dictionary<string, HashSet<string>> LoadRegistry(string path)
     {
