@@ -44,6 +44,9 @@ public sealed class MultiLineTextBox : TextBox
         Box.TextWrapping = Avalonia.Media.TextWrapping.Wrap;
         Box.VerticalContentAlignment = Avalonia.Layout.VerticalAlignment.Top;
     }
+
+    /// <summary>Shows the last line: the caret moves to the end of the text, which scrolls it into view.</summary>
+    public void ScrollToEnd() => Box.ScrollToLine(Math.Max(0, Box.GetLineCount() - 1));
 }
 
 public sealed class Button : UIElement

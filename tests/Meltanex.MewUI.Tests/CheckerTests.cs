@@ -2,7 +2,14 @@ using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.Json;
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
+using Avalonia.VisualTree;
 using Meltanex.MewUI.Checking;
+using Meltanex.MewUI.Ui;
 using ProbeServers;
 using Xunit;
 
@@ -34,6 +41,7 @@ public sealed class ServersFixture : IAsyncLifetime
         int dns = FreePort(SocketType.Dgram, ProtocolType.Udp);
         _host = await ProbeServerHost.StartAsync(registry, Path.Combine(_dir, "sponsor.txt"), http, whois, dns);
         string web = $"http://localhost:{http}/";
+        Settings["sponsor_url"] = web + "sponsor.txt";
         Settings["telegram_url"] = web + "tme/";
         Settings["fragment_url"] = web + "fragment/username/";
         Settings["youtube_url"] = web + "youtube/@";
@@ -148,5 +156,36 @@ public class CheckerTests(ServersFixture servers) : IClassFixture<ServersFixture
         {
             servers.Write();
         }
+    }
+
+    [AvaloniaFact]
+    public async Task QueryPage_sorts_the_pending_names_into_columns_scrolls_and_saves_them()
+    {
+        string saved = Path.Combine(AppContext.BaseDirectory, "query_output");
+        if (Directory.Exists(saved)) Directory.Delete(saved, true);
+        // Application.Run sets the current application, whose dispatcher QueryPage posts results through.
+        typeof(Velmetia.MewUI.Application).GetProperty("Current")!.SetValue(null, new Velmetia.MewUI.Application());
+        var window = MainApp.Create();
+        window.Show();
+        window.GetLogicalDescendants().OfType<TabStrip>().First().SelectedIndex = 1;
+        var boxes = window.GetLogicalDescendants().OfType<TextBox>().Where(b => b.AcceptsReturn).ToList();
+        var free = Enumerable.Range(10, 40).Select(i => $"freename{i}").ToList();
+        boxes[0].Text = string.Join("\n", ["durov", "wallet", "ab", .. free]);
+
+        window.GetLogicalDescendants().OfType<Button>().First(b => (string?)b.Content == "开始查询").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        var status = window.GetLogicalDescendants().OfType<TextBlock>().First(t => t.Text == "已跳过 1 条不合规，开始查询 42 条…");
+        for (int i = 0; i < 300 && status.Text?.StartsWith("完成") != true; i++) await Task.Delay(50);
+
+        Assert.Equal("完成 42/42", status.Text);
+        string[] Lines(string text) => text.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Order().ToArray();
+        string[][] columns = [[], [.. free], ["wallet"], ["durov"], []];
+        Assert.Equal(columns, boxes.Select(b => Lines(b.Text!)).ToArray());
+        // 自动滚屏 is on by default, so the long 未注册 column shows its last line.
+        var scroll = boxes[1].GetVisualDescendants().OfType<ScrollViewer>().First();
+        Assert.True(scroll.Offset.Y > 0 && scroll.Offset.Y + scroll.Viewport.Height >= scroll.Extent.Height - 1);
+        Assert.Equal(5, Directory.GetFiles(Path.Combine(saved, "telegram")).Length);
+        Assert.Equal(columns[1], Lines(File.ReadAllText(Directory.GetFiles(Path.Combine(saved, "telegram"), "list_free_*.txt").Single())));
+        window.Close();
+        Directory.Delete(saved, true);
     }
 }

@@ -168,6 +168,7 @@ internal sealed class ResultPanels
             case "free":
                 _free.AppendLine(name);
                 Free.Text = _free.ToString();
+                if (autoScroll) Free.ScrollToEnd();
                 break;
             case "fragment":
                 // Without a purchasable column, "fragment" results are listed as taken.
@@ -175,22 +176,26 @@ internal sealed class ResultPanels
                 {
                     _frag.AppendLine(name);
                     Frag.Text = _frag.ToString();
+                    if (autoScroll) Frag.ScrollToEnd();
                 }
                 else
                 {
                     _taken.AppendLine(name);
                     Taken.Text = _taken.ToString();
+                    if (autoScroll) Taken.ScrollToEnd();
                 }
                 break;
             case "taken":
                 _taken.AppendLine(name);
                 Taken.Text = _taken.ToString();
+                if (autoScroll) Taken.ScrollToEnd();
                 break;
             // error / 其它
             default:
                 // Keeps the status beside the name, tab-separated, e.g. "abc\terror".
                 _fail.AppendLine($"{name}\t{status}");
                 Fail.Text = _fail.ToString();
+                if (autoScroll) Fail.ScrollToEnd();
                 break;
         }
     }
