@@ -96,7 +96,7 @@ internal static class GenPage
             throw new ArgumentException("请先输入规则");
 
         var names = Expand(catalog, rule);
-        var dir = Path.Combine(AppContext.BaseDirectory, "output");
+        var dir = QueryPage.GenOutputDir();
         Directory.CreateDirectory(dir);
         var path = Path.Combine(dir, QueryPage.SanitizeFileStem(rule) + ".txt");
         File.WriteAllText(path, string.Join("\n", names) + (names.Count > 0 ? "\n" : ""), new UTF8Encoding(false));

@@ -596,26 +596,7 @@ internal static class QueryPage
     /// Uses "sponsor_url" from update.json next to the executable. A missing file, a parse error or
     /// a blank value falls back to the built-in URL.
     /// </summary>
-    private static string ResolveSponsorUrl()
-    {
-        try
-        {
-            string startupPath = Path.Combine(AppContext.BaseDirectory, "update.json");
-            if (!File.Exists(startupPath))
-                return "https://sponsor.example/sponsor.txt";
-
-            using var doc = System.Text.Json.JsonDocument.Parse(File.ReadAllText(startupPath));
-            if (doc.RootElement.TryGetProperty("sponsor_url", out var prop))
-            {
-                string? url = prop.GetString()?.Trim();
-                if (!string.IsNullOrWhiteSpace(url))
-                    return url!;
-            }
-        }
-        catch { }
-
-        return "https://sponsor.example/sponsor.txt";
-    }
+    private static string ResolveSponsorUrl() => Probe.Setting("sponsor_url", "https://sponsor.example/sponsor.txt");
 
     private static List<string> SortNames(List<string> names)
     {
@@ -627,7 +608,7 @@ internal static class QueryPage
             : names.OrderBy(x => x, StringComparer.OrdinalIgnoreCase).ToList();
     }
 
-    private static string GenOutputDir() => Path.Combine(AppContext.BaseDirectory, "output");
+    internal static string GenOutputDir() => Path.Combine(AppContext.BaseDirectory, "output");
     private static string QueryOutputDir() => Path.Combine(AppContext.BaseDirectory, "query_output");
 
     private static List<string> ParseImportLines(string platform, string text)
