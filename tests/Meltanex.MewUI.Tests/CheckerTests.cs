@@ -172,7 +172,8 @@ public class CheckerTests(ServersFixture servers) : IClassFixture<ServersFixture
         var free = Enumerable.Range(10, 40).Select(i => $"freename{i}").ToList();
         boxes[0].Text = string.Join("\n", ["durov", "wallet", "ab", .. free]);
 
-        window.GetLogicalDescendants().OfType<Button>().First(b => (string?)b.Content == "开始查询").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        void Click(string text) => window.GetLogicalDescendants().OfType<Button>().First(b => (string?)b.Content == text).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Click("开始查询");
         var status = window.GetLogicalDescendants().OfType<TextBlock>().First(t => t.Text == "已跳过 1 条不合规，开始查询 42 条…");
         for (int i = 0; i < 300 && status.Text?.StartsWith("完成") != true; i++) await Task.Delay(50);
 
@@ -185,6 +186,19 @@ public class CheckerTests(ServersFixture servers) : IClassFixture<ServersFixture
         Assert.True(scroll.Offset.Y > 0 && scroll.Offset.Y + scroll.Viewport.Height >= scroll.Extent.Height - 1);
         Assert.Equal(5, Directory.GetFiles(Path.Combine(saved, "telegram")).Length);
         Assert.Equal(columns[1], Lines(File.ReadAllText(Directory.GetFiles(Path.Combine(saved, "telegram"), "list_free_*.txt").Single())));
+
+        // 重新开始 during a run, then a new run: the stopped one must not end the new one's busy state.
+        Click("重新开始");
+        Click("开始查询");
+        await Task.Delay(100);
+        Click("重新开始");
+        Click("开始查询");
+        await Task.Delay(100);
+        Click("开始查询");
+        Assert.Equal("正在忙，请稍候", status.Text);
+        for (int i = 0; i < 300 && status.Text?.StartsWith("完成") != true; i++) await Task.Delay(50);
+        Assert.Equal("完成 42/42", status.Text);
+        Assert.Equal(columns, boxes.Select(b => Lines(b.Text!)).ToArray());
         window.Close();
         Directory.Delete(saved, true);
     }

@@ -44,6 +44,7 @@ public class RulesTests
     [InlineData("localhost", "localhost", "no_tld")]
     [InlineData("a..com", "a..com", "empty_label")]
     [InlineData("-ab.com", "-ab.com", "bad_label:-ab")]
+    [InlineData("xn--fiq228c.cn", "xn--fiq228c.cn", null)]
     [InlineData("", "", "empty")]
     public void Domain(string input, string normalized, string? error)
     {

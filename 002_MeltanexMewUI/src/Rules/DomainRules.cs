@@ -65,8 +65,9 @@ internal static partial class DomainRules
         foreach (var label in labels)
         {
             if (string.IsNullOrEmpty(label)) return "empty_label";
-            // 63 is the DNS limit for a single label.
-            if (label.Length > 63) return "label_too_long";
+            // 63 is the DNS limit for a single label, counted in its ASCII (Punycode) form; IdnMapping
+            // refuses a non-ASCII label whose form would be longer.
+            if (label.Length > 63 || (!label.All(char.IsAscii) && ToAscii(label) is null)) return "label_too_long";
             if (!LabelUniRegex().IsMatch(label)) return $"bad_label:{label}";
         }
 
@@ -74,10 +75,10 @@ internal static partial class DomainRules
     }
 
     /// <summary>
-    /// Labels are ASCII letters, digits or any non-ASCII character. Hyphens are allowed only
-    /// between such characters, never at either end.
+    /// Labels are ASCII letters, digits or any non-ASCII character. Hyphens, one or more as in the
+    /// Punycode prefix "xn--", are allowed only between such characters, never at either end.
     /// </summary>
-    [GeneratedRegex(@"^[0-9A-Za-z\u0080-\uFFFF]+(?:-[0-9A-Za-z\u0080-\uFFFF]+)*$",
+    [GeneratedRegex(@"^[0-9A-Za-z\u0080-\uFFFF]+(?:-+[0-9A-Za-z\u0080-\uFFFF]+)*$",
         RegexOptions.CultureInvariant)]
     private static partial Regex LabelUniRegex();
 }

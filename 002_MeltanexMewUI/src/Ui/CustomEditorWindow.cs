@@ -67,7 +67,7 @@ internal static class CustomEditorWindow
                     MessageBox.Notify("保存失败：" + ex.Message, PromptIconKind.Error, null, win);
                 }
             }),
-            new Button().Content("关闭", isDefault: true).OnClick(() => win.Close()));
+            new Button().Content("关闭").OnClick(() => win.Close()));
 
         var root = new Grid().Rows("Auto,Auto,*,Auto,Auto").Spacing(8).Children(
             topBar.Row(0),

@@ -421,10 +421,11 @@ internal static class QueryPage
 
         _ = Task.Run(async () =>
         {
+            bool failed = false;
             try
             {
                 // Each result is marshalled to the UI thread through PostResult.
-                Action<CheckResult> onRow = row => PostResult(panels, row, autoScroll);
+                Action<CheckResult> onRow = row => PostResult(panels, row, autoScroll, token);
 
                 // A platform without a case runs no checks and goes straight to the finally block.
                 switch (platform)
@@ -447,24 +448,34 @@ internal static class QueryPage
                 }
 
                 // Auto-save runs only when the checker returns normally. Cancellation and errors
-                // skip it.
+                // skip it. Results reach the panels through the UI queue, so the save first waits
+                // behind the ones already posted.
                 if (autoSave)
+                {
+                    var applied = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+                    Ui(applied.SetResult);
+                    await applied.Task.ConfigureAwait(false);
+                    token.ThrowIfCancellationRequested();
                     await SaveResultsAsync(panels, platform, slug).ConfigureAwait(false);
+                }
             }
             catch (OperationCanceledException) { }
             catch (Exception ex)
             {
+                failed = true;
                 Ui(() => SetStatus("查询失败：" + ex.Message));
             }
             finally
             {
-                // Runs on the UI thread whatever the outcome: clears _busy, sets the bar to 100
-                // and shows the final count.
+                // Runs on the UI thread whatever the outcome, unless a newer run has started since
+                // 重新开始 stopped this one: clears _busy, sets the bar to 100 and shows the final
+                // count, or leaves the failure message in place.
                 Ui(() =>
                 {
+                    if (_control != ctrl) return;
                     _busy = false;
                     if (_progress != null) _progress.Value = 100;
-                    SetStatus($"完成 {_done}/{_total}");
+                    if (!failed) SetStatus($"完成 {_done}/{_total}");
                 });
             }
         }, token);
@@ -534,12 +545,14 @@ internal static class QueryPage
     /// <summary>
     /// _done and _total are only changed inside Ui callbacks, so no locking is used. For example, 3
     /// of 8 done gives 37.5. The _total &gt; 0 check avoids dividing by zero, and Math.Min caps the
-    /// value at 100.
+    /// value at 100. Results that arrive after 重新开始 stopped their run are dropped, since OnRestart
+    /// has already gathered the names back into the pending list.
     /// </summary>
-    private static void PostResult(ResultPanels panels, CheckResult row, bool autoScroll)
+    private static void PostResult(ResultPanels panels, CheckResult row, bool autoScroll, CancellationToken token)
     {
         Ui(() =>
         {
+            if (token.IsCancellationRequested) return;
             panels.ApplyResult(row.Name, row.Status, autoScroll);
             _done++;
             if (_progress != null && _total > 0)
