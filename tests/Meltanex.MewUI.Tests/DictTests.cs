@@ -10,7 +10,7 @@ public sealed class DictTests : IDisposable
     public void Dispose() => Directory.Delete(_root, true);
 
     private static string ShippedData([System.Runtime.CompilerServices.CallerFilePath] string here = "")
-        => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here)!, "../../002_MeltanexMewUI/data"));
+        => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here)!, "../../Meltanex.MewUI/data"));
 
     [Fact]
     public void Pools_fall_back_to_seeds_files_replace_them_and_unknown_tags_throw()
