@@ -1,5 +1,3 @@
-using System.Runtime.CompilerServices;
-
 namespace Velmetia.MewVG;
 
 internal static partial class GL
