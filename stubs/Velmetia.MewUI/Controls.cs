@@ -45,7 +45,7 @@ public sealed class MultiLineTextBox : TextBox
         Box.VerticalContentAlignment = Avalonia.Layout.VerticalAlignment.Top;
     }
 
-    /// <summary>Shows the last line: the caret moves to the end of the text, which scrolls it into view.</summary>
+    /// <summary>Scrolls the last line into view; the caret stays where it is.</summary>
     public void ScrollToEnd() => Box.ScrollToLine(Math.Max(0, Box.GetLineCount() - 1));
 }
 

@@ -2,7 +2,7 @@ namespace Meltanex.MewUI.Checking;
 
 /// <summary>
 /// 单条查询结果。
-/// toString = "name\tstatus\terror"（有错误时）或 "name\tstatus\twhy"。
+/// ToString() = "name\tstatus\terror"（有错误时）或 "name\tstatus\twhy"。
 /// </summary>
 internal sealed class CheckResult
 {
