@@ -17,10 +17,9 @@ public sealed class DictCatalog
     {
         // A blank root uses the shipped data folder. Any other root is resolved relative to
         // itself.
-        var joinRoot = string.IsNullOrWhiteSpace(root) ? ResolveDataRoot() : ResolveDataDirUnder(root!);
-        _dataDir = joinRoot;
+        _dataDir = string.IsNullOrWhiteSpace(root) ? ResolveDataRoot() : ResolveDataDirUnder(root);
         // A data folder with no parent, such as a drive root, is used as its own project root.
-        _root = Directory.GetParent(joinRoot)?.FullName ?? joinRoot;
+        _root = Directory.GetParent(_dataDir)?.FullName ?? _dataDir;
     }
 
     /// <summary>数据目录的上一级目录。</summary>

@@ -18,7 +18,7 @@ internal static class ProbeRunner
         using var gate = new SemaphoreSlim(Math.Max(1, workers));
         var tasks = new List<Task>();
 
-        foreach (var raw in names)
+        foreach (var name in names)
         {
             ct.ThrowIfCancellationRequested();
             // False stops queuing names; checks already started still run.
@@ -27,7 +27,6 @@ internal static class ProbeRunner
             // Taking a slot before creating the task caps live checks at workers; the finally
             // block returns it.
             await gate.WaitAsync(ct).ConfigureAwait(false);
-            var name = raw;
             tasks.Add(Task.Run(async () =>
             {
                 try

@@ -50,10 +50,10 @@ internal static class CustomEditorWindow
                 // Splitting on '\r' and '\n' separately turns "a\r\nb" into ["a", "", "b"], so
                 // lines.Length is not the entry count; the count shown comes from SaveUserDict.
                 var lines = (body.Text ?? "").Split(['\r', '\n']);
-                var custom = (labelBox.Text ?? "").Trim();
+                var label = (labelBox.Text ?? "").Trim();
                 try
                 {
-                    var n = catalog.SaveUserDict(k, lines, custom);
+                    var n = catalog.SaveUserDict(k, lines, label);
                     // The label is read back from the catalog, so the message shows the stored
                     // label rather than the typed text.
                     var btn = catalog.CustomButtonLabel(k);

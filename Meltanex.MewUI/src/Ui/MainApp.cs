@@ -11,11 +11,11 @@ internal static class MainApp
 {
     public static Window Create()
     {
-        Window w = null;
+        Window w = null!;
 
-        var window = new Window()
+        new Window()
             .Ref(out w)
-            .Title("有钱大家赚工具  v1.3.0")
+            .Title($"{AppInfo.AppName}  v{AppInfo.AppVersion}")
             .Resizable(windowWidth: 1280, windowHeight: 820)
             .Padding(10)
             .Content(new TabControl()
@@ -23,7 +23,7 @@ internal static class MainApp
                 .Tab("靓号查询",  QueryPage.Build(w)));
 
         var ico = AppIcon.TryLoad();
-        if (ico is not null) window.Icon(ico);
+        if (ico is not null) w.Icon(ico);
 
         return w;
     }

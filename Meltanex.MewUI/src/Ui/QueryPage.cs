@@ -1,3 +1,4 @@
+using System.Net.Http.Headers;
 using System.Text;
 using Velmetia.MewUI;
 using Velmetia.MewUI.Controls;
@@ -30,7 +31,7 @@ internal static class QueryPage
     private static Label? _importTip;
     private static ProgressBar? _progress;
     private static ContentControl? _resultHost;
-    private static UIElement? _fragHost;
+    private static ContentControl? _fragHost;
     private static string _activePlatform = "telegram";
     /// <summary>
     /// Remembers the Telegram Fragment checkbox while another platform is shown, because the shared
@@ -130,15 +131,10 @@ internal static class QueryPage
         _tabs.SelectionChanged += _ => OnTabChanged();
 
         var (hTitle, hBody) = HelpFor("telegram");
-        var status = new Label().Text("就绪");
-        var helpTitle = new Label().Text(hTitle).Bold();
-        var helpBody = new Label().Text(hBody).TextWrapping(TextWrapping.Wrap);
-        var progress = new ProgressBar().Width(240).Minimum(0).Maximum(100).Value(0);
-
-        _statusLabel = status;
-        _helpTitle = helpTitle;
-        _helpLabel = helpBody;
-        _progress = progress;
+        _statusLabel = new Label().Text("就绪");
+        _helpTitle = new Label().Text(hTitle).Bold();
+        _helpLabel = new Label().Text(hBody).TextWrapping(TextWrapping.Wrap);
+        _progress = new ProgressBar().Width(240).Minimum(0).Maximum(100).Value(0);
 
         var helpGroup = new GroupBox()
             .Header("使用说明")
@@ -151,16 +147,15 @@ internal static class QueryPage
                         .Rows("Auto,*")
                         .Spacing(6)
                         .Children(
-                            helpTitle.Row(0),
+                            _helpTitle.Row(0),
                             new ScrollViewer()
                                 .AutoVerticalScroll()
                                 .NoHorizontalScroll()
-                                .Content(helpBody)
+                                .Content(_helpLabel)
                                 .Row(1))));
 
-        var sponsorPanel = new SponsorAdsView();
-        sponsorPanel.SetText(SponsorDefault());
-        _sponsorAds = sponsorPanel;
+        _sponsorAds = new SponsorAdsView();
+        _sponsorAds.SetText(SponsorDefault());
         var sponsorGroup = new GroupBox()
             .Header("广告赞助")
             .Width(320)
@@ -168,11 +163,11 @@ internal static class QueryPage
             .Content(
                 new Border()
                     .ClipToBounds()
-                    .Child(sponsorPanel.Root));
+                    .Child(_sponsorAds.Root));
 
         // The two fixed columns match the 320 width given to the help and sponsor groups.
-        var rightColumn = new Grid()
-            .Columns($"*,{320},{320}")
+        var topRow = new Grid()
+            .Columns("*,320,320")
             .Spacing(8)
             .Children(
                 _tabs.Column(0),
@@ -182,8 +177,8 @@ internal static class QueryPage
         var bottomBar = new DockPanel()
             .Spacing(8)
             .Children(
-                progress.DockRight(),
-                status);
+                _progress.DockRight(),
+                _statusLabel);
 
         // Fire-and-forget. FetchSponsorAsync catches its own failures, so the default sponsor text
         // simply stays.
@@ -193,7 +188,7 @@ internal static class QueryPage
             .Rows("Auto,*,Auto")
             .Spacing(6)
             .Children(
-                rightColumn.Row(0),
+                topRow.Row(0),
                 _resultHost.Row(1),
                 bottomBar.Row(2));
     }
@@ -273,12 +268,12 @@ internal static class QueryPage
         if (_resultHost != null && Panels.TryGetValue(platform, out var panel))
             _resultHost.Content = panel.Root;
 
-        if (_fragCheck != null && _fragHost is ContentControl host)
+        if (_fragCheck != null && _fragHost != null)
         {
             if (platform == "telegram")
             {
                 _fragCheck.IsChecked = _tgFragPref;
-                host.Content = _fragCheck;
+                _fragHost.Content = _fragCheck;
             }
             else
             {
@@ -288,7 +283,7 @@ internal static class QueryPage
                 // A hidden checkbox reads as unchecked; OnStartQuery additionally limits Fragment
                 // checks to Telegram.
                 _fragCheck.IsChecked = false;
-                host.Content = new Border();
+                _fragHost.Content = new Border();
             }
         }
 
@@ -495,10 +490,10 @@ internal static class QueryPage
 
         var panels = CurrentPanels();
         var lines = panels.GetPendingLines().ToList();
-        AppendPanelLines(panels.Free, ref lines);
-        AppendPanelLines(panels.Frag, ref lines);
-        AppendPanelLines(panels.Taken, ref lines);
-        AppendPanelLines(panels.Fail, ref lines);
+        AppendPanelLines(panels.Free, lines);
+        AppendPanelLines(panels.Frag, lines);
+        AppendPanelLines(panels.Taken, lines);
+        AppendPanelLines(panels.Fail, lines);
         // The order is pending, free, fragment, taken, failed. The first occurrence wins, ignoring
         // case. The list is not re-sorted.
         lines = lines.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
@@ -587,9 +582,9 @@ internal static class QueryPage
         try
         {
             string url = ResolveSponsorUrl();
-            using var http = new System.Net.Http.HttpClient();
+            using var http = new HttpClient();
             http.Timeout = TimeSpan.FromSeconds(15);
-            http.DefaultRequestHeaders.CacheControl = new System.Net.Http.Headers.CacheControlHeaderValue
+            http.DefaultRequestHeaders.CacheControl = new CacheControlHeaderValue
             {
                 NoCache = true,
                 NoStore = true
@@ -626,7 +621,7 @@ internal static class QueryPage
 
     private static List<string> ParseImportLines(string platform, string text)
     {
-        var set = new List<string>();
+        var names = new List<string>();
         // Splitting on both '\r' and '\n' with empty entries removed means CRLF files produce no
         // blank names.
         foreach (var line in text.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
@@ -639,10 +634,10 @@ internal static class QueryPage
             // Invalid names are dropped silently here, unlike OnStartQuery, which reports a
             // skipped count.
             if (ValidationErrorFor(platform, t) != null) continue;
-            set.Add(t);
+            names.Add(t);
         }
         // Case-insensitive dedupe keeps the first spelling seen.
-        return set.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
+        return names.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
     }
 
     private static string NormalizeCurrent(string s) => NormalizeFor(_activePlatform, s);
@@ -680,7 +675,7 @@ internal static class QueryPage
         return string.IsNullOrWhiteSpace(stem) ? "list" : stem.Trim();
     }
 
-    private static void AppendPanelLines(MultiLineTextBox? box, ref List<string> lines)
+    private static void AppendPanelLines(MultiLineTextBox? box, List<string> lines)
     {
         if (box == null) return;
         foreach (var line in (box.Text ?? "").Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))

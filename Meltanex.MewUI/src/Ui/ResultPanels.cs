@@ -98,20 +98,16 @@ internal sealed class ResultPanels
 
     private static GroupBox MakeCol(string title, out MultiLineTextBox box, bool readOnly = true)
     {
-        MultiLineTextBox? b = null;
-        var result = new GroupBox()
+        return new GroupBox()
             .Header(title, showUnderline: true)
             .Content(new Border()
                 .ClipToBounds()
                 .Child(new MultiLineTextBox()
-                    .Ref(out b)
+                    .Ref(out box)
                     .Wrap(false)
                     .IsReadOnly(readOnly)
                     .FontFamily("Consolas")
                     .FontSize(12)));
-        // Ref assigns b while the tree is built, so b is set by the time MakeCol returns.
-        box = b!;
-        return result;
     }
 
     public void ClearAll()

@@ -16,12 +16,11 @@ internal sealed class SponsorAdsView
 
     public SponsorAdsView()
     {
-        ContentControl? host = null;
-        _host = new ContentControl().Ref(out host);
+        _host = new ContentControl();
         Root = new ScrollViewer()
             .AutoVerticalScroll()
             .NoHorizontalScroll()
-            .Content(host);
+            .Content(_host);
         SetText("");
     }
 
@@ -41,7 +40,7 @@ internal sealed class SponsorAdsView
         {
             stack.Children(new Border()
                 .BorderThickness(1)
-                .BorderBrush(Velmetia.MewUI.Color.FromRgb(0x90, 0x98, 0xA8))
+                .BorderBrush(Color.FromRgb(0x90, 0x98, 0xA8))
                 .Padding(8)
                 .ClipToBounds()
                 .VerticalAlignment(VerticalAlignment.Top)
